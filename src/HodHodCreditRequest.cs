@@ -1,0 +1,7 @@
+namespace SMSPanel.HodHodWebService
+{
+    public class HodHodCreditRequest
+    {
+        public string token { get; set; }
+    }
+}

@@ -1,0 +1,7 @@
+namespace SMSPanel.HodHodWebService
+{
+    public class HodHodLoginResult
+    {
+        public string token { get; set; }
+    }
+}
