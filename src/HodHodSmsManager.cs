@@ -27,11 +27,12 @@ namespace SMSPanel.HodHodWebService
         public const int SysavikUserId = 2191;
         public const int TaldeviaUserId = 2201;
 
-        const string loginURL = @"https://hodhodpanel.com/api/login";
-        const string sendURL = @"https://hodhodpanel.com/api/send";
-        const string bulkURL = @"https://hodhodpanel.com/api/bulk-send";
-        const string creditURL = @"https://hodhodpanel.com/api/get-credit";
-        const string deliveryURL = @"https://hodhodpanel.com/api/delivery-report";
+        static readonly string apiURL = ConfigurationManager.AppSettings["HodHodApiUrl"] ?? @"https://hodhodpanel.com/api";
+        static readonly string loginURL = apiURL + @"/login";
+        static readonly string sendURL = apiURL + @"/send";
+        static readonly string bulkURL = apiURL + @"/bulk-send";
+        static readonly string creditURL = apiURL + @"/get-credit";
+        static readonly string deliveryURL = apiURL + @"/delivery-report";
 
         const int MaxRetryCountForDelivery = 5;
 
@@ -46,9 +47,26 @@ namespace SMSPanel.HodHodWebService
 
         public string Login()
         {
-            var result = @"YOUR_API_TOKEN";
+            try
+            {
+                using (var wc = new WebClient())
+                {
+                    wc.Encoding = System.Text.Encoding.UTF8;
 
-            return result;
+                    var request = new HodHodLogin() { username = _username, password = _password };
+                    var dataString = JsonConvert.SerializeObject(request);
+
+                    wc.Headers.Add(HttpRequestHeader.ContentType, "application/json");
+                    var result = JsonConvert.DeserializeObject<HodHodLoginResult>(wc.UploadString(loginURL, "POST", dataString));
+
+                    return result.token;
+                }
+            }
+            catch (Exception ex)
+            {
+                QuickLog.Log(@"HodHod-Login-Exception", @"User=" + _username + ", Message=" + ex.Message);
+                throw;
+            }
         }
 
         public HodHodSendSmsResponse SendSms(HodHodSendSmsRequest request)
