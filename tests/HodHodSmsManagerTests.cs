@@ -12,6 +12,7 @@ namespace SMSPanel.Tests
     public class StandIns : IDisposable
     {
         public readonly WebApplication SmsService = SmsServiceStub.Start(@"http://127.0.0.1:5051", @"demo", @"secret", 100000);
+        public readonly SqlServerStub SqlServer = SqlServerStub.Start(14331);
 
         public void Dispose()
         {
@@ -23,10 +24,12 @@ namespace SMSPanel.Tests
     {
         private static readonly string[] Numbers = { @"09120000001", @"09120000002" };
         private readonly HodHodSmsManager _manager = new HodHodSmsManager(@"demo", @"secret");
+        private readonly SqlServerStub _sqlServer;
         private readonly string _token;
 
-        public HodHodSmsManagerTests()
+        public HodHodSmsManagerTests(StandIns standIns)
         {
+            _sqlServer = standIns.SqlServer;
             _token = _manager.Login();
         }
 
@@ -49,13 +52,16 @@ namespace SMSPanel.Tests
             Assert.True(sent.Success);
             Assert.False(string.IsNullOrEmpty(sent.factor_id));
             Assert.Equal(2, sent.amount);
+            Assert.Contains(@"dbo.uspHodHodSendSmsRefIds_Insert @refId=" + sent.factor_id, _sqlServer.Calls);
 
+            var calls = _sqlServer.Calls.Count;
             var log = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, @"QuickLog.log");
             var logged = File.Exists(log) ? File.ReadAllText(log).Length : 0;
             var refused = Send(@"0912");
             Assert.False(refused.Success);
             Assert.NotEqual(100, refused.status);
             Assert.Contains(@"HodHod-SendSms-Error", File.ReadAllText(log).Substring(logged));
+            Assert.Equal(calls, _sqlServer.Calls.Count);
         }
 
         [Fact]
