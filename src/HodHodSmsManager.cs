@@ -259,8 +259,9 @@ namespace SMSPanel.HodHodWebService
                             QuickLog.Log(@"HodHod-GetDelivery-Error " + sendResult.status, @"User=" + _username + ", Message=" + sendResult.status);
                         }
 
-                        isSucceeded = true;
-                        return sendResult;
+                        isSucceeded = sendResult.status == @"100";
+                        if (isSucceeded || retryCount == 0)
+                            return sendResult;
                     }
                 }
             }
