@@ -236,7 +236,7 @@ namespace SMSPanel.HodHodWebService
             return result;
         }
 
-        public HodHodDeliveryResponse GetDelivery(HodHodDeliveryRequest reguest)
+        public HodHodDeliveryResponse GetDelivery(HodHodDeliveryRequest request)
         {
             try
             {
@@ -250,7 +250,7 @@ namespace SMSPanel.HodHodWebService
                     using (var wc = new WebClient())
                     {
                         wc.Encoding = System.Text.Encoding.UTF8;
-                        var dataString = JsonConvert.SerializeObject(reguest);
+                        var dataString = JsonConvert.SerializeObject(request);
                         wc.Headers.Add(HttpRequestHeader.ContentType, "application/json");
                         var sendResult = JsonConvert.DeserializeObject<HodHodDeliveryResponse>(wc.UploadString(deliveryURL, "POST", dataString));
 
